@@ -484,7 +484,7 @@ namespace Setup
                     }
                     folder = path;
                     if (fileName == "")
-                        path = path + "\\" + Assembly.GetExecutingAssembly().GetName().Name.ToString() + "_setup.xml";
+                        path = path + "/" + Assembly.GetExecutingAssembly().GetName().Name.ToString() + "_setup.xml";
                     else
                         path = path + "\\" + fileName + ".xml";
                     try

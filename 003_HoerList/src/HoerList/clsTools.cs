@@ -56,7 +56,7 @@ namespace HoerList
         public static DataTable GetAdr(string wkt)
         {
             Geometry geom = GetNTSGeom(wkt);
-            Envelope lim = geom.Envelope;
+            Envelope lim = geom.EnvelopeInternal;
             
             string url = "https://services.datafordeler.dk/DAR/DAR/2.0.0/rest/Husnummer?&format=xml&username=YOUR_USERNAME&password=YOUR_PASSWORD";
 
