@@ -31,7 +31,7 @@ namespace QgisAddPlugin
 			hklm = hklm.OpenSubKey("SOFTWARE");
 			
 			foreach (String keyName in hklm.GetSubKeyNames()) {
-				if (keyName.IndexOf("QGIS") >= 0) {
+				if (keyName.ToUpper().IndexOf("QGIS") >= 0) {
 					string fldr = hklm.OpenSubKey(keyName).GetValue("InstallPath").ToString();
 					if (Directory.Exists(fldr)) {
 						if (Directory.Exists(fldr + "/apps")) {
@@ -164,18 +164,18 @@ namespace QgisAddPlugin
 				string p=baseFolder + @"\files\Python" + strPython + "-win64";
 				writeLog("Kopierer fra " + baseFolder + @"\files\Python" + strPython + "-win64" + " til " + folder + "\\apps\\Python" + strPython);
 				CopyOrDelete(
-					baseFolder + @"\files\Python" + strPython + "-win64",
-					folder + "\\apps\\Python" + strPython,
+					baseFolder + "/files/Python" + strPython + "-win64",
+					folder + "/apps/Python" + strPython,
 					1
 				);
 
-				if (Directory.Exists(folder + @"\apps\qgis")) {
-					folder += "\\apps\\qgis\\python\\plugins\\";
-				} else if (Directory.Exists(folder + @"\apps\qgis-ltr")) {
-					folder += "\\apps\\qgis-ltr\\python\\plugins\\";
+				if (Directory.Exists(folder + "/apps/qgis")) {
+					folder += "/apps/qgis/python/plugins/";
+				} else if (Directory.Exists(folder + "/apps/qgis-ltr")) {
+					folder += "/apps/qgis-ltr/python/plugins/";
 				}
 
-				string fileExists = baseFolder + "\\files\\" + plugin; 
+				string fileExists = baseFolder + "/files/" + plugin; 
 				if (fileExists.IndexOf(strPython) < 0) {
 					if (!Directory.Exists(fileExists)) {
 						fileExists += strPython;
@@ -201,13 +201,13 @@ namespace QgisAddPlugin
 			string[] lst = Directory.GetDirectories(to);
 			foreach (string fldr in lst) {
 				string name = Path.GetFileName(fldr);
-				count += DeleteFiles(to + "\\" + name);
+				count += DeleteFiles(to + "/" + name);
 			}
 			// Files
 			for (int i=0;i<fileLst.Length; i++) {
 				try {
 					string name = Path.GetFileName(fileLst[i]) ;
-					File.Delete(to + "\\" + name) ;
+					File.Delete(to + "/" + name) ;
 					count ++;
 				}catch (Exception exc) {
 				}
@@ -234,10 +234,10 @@ namespace QgisAddPlugin
 						string name = Path.GetFileName(fileLst[i]) ;
 						if(copy == 1){
 							writeLog(" - Kopier "+ from  + "/" + name + " til " + to+"/"+name);
-							File.Copy(from + "\\" + name, to + "\\" + name,true);							
+							File.Copy(from + "/" + name, to + "/" + name,true);							
 						}
-						if(File.Exists(to + "\\" + name) && copy == 0){							
-							File.Delete(to + "\\" + name) ;	
+						if(File.Exists(to + "/" + name) && copy == 0){							
+							File.Delete(to + "/" + name) ;	
 						}						
 					}catch {
 					}
@@ -246,7 +246,7 @@ namespace QgisAddPlugin
 				string[] lst = Directory.GetDirectories(from);
 				foreach (string fldr in lst) {
 					string name = Path.GetFileName(fldr);
-					CopyOrDelete(from + "\\" + name, to + "\\" + name, copy);
+					CopyOrDelete(from + "/" + name, to + "/" + name, copy);
 				}
 			}
 		}
