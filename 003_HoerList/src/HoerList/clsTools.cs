@@ -53,6 +53,14 @@ namespace HoerList
             }
             return null;
         }
+        // The setting "Datafordeler" (e.g. http://localhost:8080) takes the place of Datafordeler's servers
+        static string DafUrl(string url)
+        {
+            string host = Setup.Settings.GetValue("Datafordeler").TrimEnd('/');
+            if (host == "")
+                return url;
+            return url.Replace("https://services.datafordeler.dk", host).Replace("https://s5-certservices.datafordeler.dk", host);
+        }
         public static DataTable GetAdr(string wkt)
         {
             Geometry geom = GetNTSGeom(wkt);
@@ -62,7 +70,7 @@ namespace HoerList
 
             XmlDocument xmlDoc = new XmlDocument();
 
-            xmlDoc.Load(url);
+            xmlDoc.Load(DafUrl(url));
 
             XmlNamespaceManager nmsp = new XmlNamespaceManager(xmlDoc.NameTable);
             nmsp.AddNamespace("data", "http://www.w3.org/2001/XMLSchema-instance");
@@ -120,7 +128,7 @@ namespace HoerList
                 XmlDocument xDoc = new XmlDocument();
 
                 funcName = "Load url";
-                xDoc.Load(url);
+                xDoc.Load(DafUrl(url));
 
                 funcName = "Browse data";
 
@@ -155,7 +163,7 @@ namespace HoerList
                         //SFE
                         url = @"https://services.datafordeler.dk/Matriklen2/Matrikel/2.0.0/rest/SamletFastEjendom?format=xml&username={0}&password={1}&SFEBFEnr={2}";
                         url = string.Format(url, Setup.Settings.GetValue("frmSetup.txtDAFLogin"), Setup.Settings.GetValue("frmSetup.txtDAFPass"), xSFE.InnerText);
-                        xmlDoc.Load(url);
+                        xmlDoc.Load(DafUrl(url));
                         XmlNodeList lstEj = xmlDoc.SelectNodes("//ejerlejlighed_item");
                         foreach (XmlNode xnEjer in lstEj)
                         {
@@ -181,7 +189,7 @@ namespace HoerList
                         BFE = BFE.TrimEnd(new char[] { '|' });
                         url = @"https://services.datafordeler.dk/EBR/Ejendomsbeliggenhed/1/REST/Ejendomsbeliggenhed?format=xml&Pagesize=2000&username={0}&password={1}&bfenr={2}";
                         url = string.Format(url, Setup.Settings.GetValue("frmSetup.txtDAFLogin"), Setup.Settings.GetValue("frmSetup.txtDAFPass"), BFE);
-                        outDoc.Load(url);
+                        outDoc.Load(DafUrl(url));
                         XmlNodeList lstU = outDoc.SelectNodes("//features_item/properties");
                         foreach (XmlNode xnU in lstU)
                         {
@@ -316,7 +324,7 @@ namespace HoerList
                 pbar.Value++;
                 foreach (SFE sfe in j.LstSFE)
                 {
-                    HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(string.Format("https://s5-certservices.datafordeler.dk/EJERFORTEGNELSE/Ejerfortegnelsen/1/rest/EjerskabMedStamoplysninger?format=xml&username=YOUR_USERNAME&BFEnr={0}", sfe.sfe));
+                    HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(DafUrl(string.Format("https://s5-certservices.datafordeler.dk/EJERFORTEGNELSE/Ejerfortegnelsen/1/rest/EjerskabMedStamoplysninger?format=xml&username=YOUR_USERNAME&BFEnr={0}", sfe.sfe)));
                     webRequest.AllowAutoRedirect = true;
                     webRequest.Timeout = 5000; // Timeout 5s
                     webRequest.Method = "GET";
@@ -413,7 +421,7 @@ namespace HoerList
                                         if (e.navn.IndexOf(',') > 0)
                                         {
                                             string[] par = e.navn.Split(new char[] { ',' });
-                                            e.navn = par[1] + " " + par[0];
+                                            e.navn = par[1].Trim() + " " + par[0];
                                         }
 
                                         if (naevner != null)
@@ -464,7 +472,7 @@ namespace HoerList
                             url += "&HusnummerId={2}";
                             url = string.Format(url, Setup.Settings.GetValue("frmSetup.txtDAFLogin"), Setup.Settings.GetValue("frmSetup.txtDAFPass"), adr.id);
 
-                            doc.Load(url);
+                            doc.Load(DafUrl(url));
 
 
 
@@ -483,7 +491,7 @@ namespace HoerList
                     {
                         url = @"https://s5-certservices.datafordeler.dk/CVR/HentCVRData/1/rest/?format=xml";
                         url = @"https://s5-certservices.datafordeler.dk/CVR/SoegCVRData/1/rest/soegVirksomhedMedAdresse?format=xml&pSumariske=false&pAdresse=" + adrid;
-                        HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(url);
+                        HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(DafUrl(url));
                         webRequest.AllowAutoRedirect = true;
                         webRequest.Method = "GET";
                         webRequest.ContentType = "application/x-www-form-urlencoded;charset=UTF-8";
@@ -507,7 +515,7 @@ namespace HoerList
                                             adr.LstCVR.Add(cvrObj);
 
                                             url = @"https://s5-certservices.datafordeler.dk/CVR/HentCVRData/1/rest/hentVirksomhedMedCVRNummer?format=xml&pCVRNummer=" + cvr;
-                                            webRequest = (HttpWebRequest)WebRequest.Create(url);
+                                            webRequest = (HttpWebRequest)WebRequest.Create(DafUrl(url));
                                             webRequest.AllowAutoRedirect = true;
                                             webRequest.Method = "GET";
                                             webRequest.ContentType = "application/x-www-form-urlencoded;charset=UTF-8";
@@ -555,7 +563,7 @@ namespace HoerList
                 url += "?&format=xml&username={0}&password={1}";
                 url += "&Jordstykke={2}";
                 url = string.Format(url, Setup.Settings.GetValue("frmSetup.txtDAFLogin"), Setup.Settings.GetValue("frmSetup.txtDAFPass"), j.id);
-                doc.Load(url);
+                doc.Load(DafUrl(url));
 
 
                 XmlNamespaceManager nmsp = new XmlNamespaceManager(doc.NameTable);
@@ -619,7 +627,7 @@ namespace HoerList
                     string pars = "&adropl.status.eq=aktuel&cadr.cprkommunekode.eq={0}&cadr.cprvejkode.eq={1}&cadr.husnummer.eq={2}";
                     url = url + string.Format(pars, adr.komnr.TrimStart(new char[] { '0' }), adr.vejkode, BBRHusnr(adr.husnr));
 
-                    HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(url);
+                    HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(DafUrl(url));
                     webRequest.AllowAutoRedirect = true;
                     webRequest.Method = "GET";
                     webRequest.ContentType = "application/x-www-form-urlencoded;charset=UTF-8";
@@ -681,7 +689,7 @@ namespace HoerList
                     url = url + string.Format(pars, adr.komnr.TrimStart(new char[] { '0' }), adr.vejkode, BBRHusnr(adr.husnr));
                     url = url + "&pagesize=" + (1000).ToString() + "&page=001";
 
-                    HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(url);
+                    HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(DafUrl(url));
                     webRequest.AllowAutoRedirect = true;
                     webRequest.Method = "GET";
                     webRequest.ContentType = "application/x-www-form-urlencoded;charset=UTF-8";
