@@ -88,6 +88,15 @@ public class AddPluginTests : IDisposable
 
         Assert.Equal(1, Run(out output, "MyPlugin", "64", qgis));
         Assert.Contains("Filer ikke fundet", output);
+
+        Ship("MyPlugin", "__init__.py");
+        string installed = Path.Combine(Dir("QGIS", "apps", "qgis", "python", "plugins", "MyPlugin"), "__init__.py");
+        File.WriteAllText(installed, "");
+        using (new FileStream(installed, FileMode.Open, FileAccess.Read, FileShare.None)) // QGIS holds it open
+        {
+            Assert.Equal(1, Run(out output, "MyPlugin", "64", qgis));
+        }
+        Assert.Contains("__init__.py", output);
     }
 
     [Fact]
@@ -112,6 +121,7 @@ public class AddPluginTests : IDisposable
         Dir("QGIS 3.28", "Apps");
         RegistryKey software = Registry.LocalMachine.CreateSubKey("SOFTWARE");
         software.CreateSubKey("QGIS 3.28").SetValue("InstallPath", qgis);
+        software.CreateSubKey("QGIS 3.22"); // uninstalled, without InstallPath
         try
         {
             Assert.Equal(qgis, ClassUtils.GetQgisFldr());
@@ -119,6 +129,7 @@ public class AddPluginTests : IDisposable
         finally
         {
             software.DeleteSubKey("QGIS 3.28");
+            software.DeleteSubKey("QGIS 3.22");
         }
 
         File.WriteAllText(Path.Combine(qgis, "OSGeo4W.ico"), "");

@@ -4,6 +4,7 @@ using System.IO;
 using System.Windows.Forms;
 using System.Xml;
 using HoerList;
+using Microsoft.Win32;
 using Xunit;
 
 public class HoerListTests
@@ -43,12 +44,16 @@ public class HoerListTests
     public void MainWindowRemembersItsFields()
     {
         const string wkt = "POLYGON((0 0, 10 0, 10 10, 0 0))";
+        RegistryKey key = Registry.CurrentUser.CreateSubKey("SOFTWARE\\Branovan A/S\\Proplan GIS");
+        key.DeleteValue("frmMain.txtPassword", false);
         using (frmMain f = new frmMain())
         {
             f.Show();
             f.Controls["txtWKT"].Text = wkt;
+            f.Controls.Add(new TextBox { Name = "txtPassword", Text = "hemmelig" });
             f.Close();
         }
+        Assert.Null(key.GetValue("frmMain.txtPassword"));
         using (frmMain f = new frmMain())
         {
             f.Show();

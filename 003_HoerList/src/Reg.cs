@@ -178,8 +178,11 @@ internal static class Reg
             if (c.GetType() == typeof(TextBox))
             {
                 TextBox tb = c as TextBox;
-                v = frmName + "." + tb.Name;
-                al = tb.Text;
+                if (tb.Name.IndexOf("Password") < 0)
+                {
+                    v = frmName + "." + tb.Name;
+                    al = tb.Text;
+                }
             }
             if (c.GetType() == typeof(CheckBox))
             {

@@ -32,7 +32,7 @@ namespace QgisAddPlugin
 			
 			foreach (String keyName in hklm.GetSubKeyNames()) {
 				if (keyName.ToUpper().IndexOf("QGIS") >= 0) {
-					string fldr = hklm.OpenSubKey(keyName).GetValue("InstallPath").ToString();
+					string fldr = hklm.OpenSubKey(keyName).GetValue("InstallPath", "").ToString();
 					if (Directory.Exists(fldr)) {
 						if (Directory.Exists(fldr + "/apps")) {
 							if (Directory.Exists(fldr + "/apps/Python27")
@@ -240,6 +240,7 @@ namespace QgisAddPlugin
 							File.Delete(to + "/" + name) ;	
 						}						
 					}catch {
+						throw;
 					}
 				}
 				// Sub directories
