@@ -78,11 +78,11 @@ namespace HoerList
             XmlNodeList lstItems = xmlDoc.SelectNodes("/husnummer/husnummer_item");
             foreach (XmlNode xn in lstItems)
             {
-                XmlElement adgpkt = (XmlElement)xn["adgangspunkt"]["position"];
-                XmlElement post = (XmlElement)xn["postnummer"];
-                XmlElement vej = (XmlElement)xn["navngivenVej"]["vejadresseringsnavn"];
-                XmlElement adgadrbet = (XmlElement)xn["adgangsadressebetegnelse"];
-                XmlElement nr = (XmlElement)xn["husnummertekst"];
+                XmlElement adgpkt = xn["adgangspunkt"]["position"];
+                XmlElement post = xn["postnummer"];
+                XmlElement vej = xn["navngivenVej"]["vejadresseringsnavn"];
+                XmlElement adgadrbet = xn["adgangsadressebetegnelse"];
+                XmlElement nr = xn["husnummertekst"];
             }
             return null;
         }
@@ -119,7 +119,7 @@ namespace HoerList
 
                 xmlDoc.Load(wGML.Write(geom));
 
-                string geoms = xmlDoc.InnerXml.ToString().Replace("gml:", "");
+                string geoms = xmlDoc.InnerXml.Replace("gml:", "");
                 string filter = "<Filter><Intersects><PropertyName>geometri</PropertyName>" + geoms + "</Intersects></Filter>";
 
                 string url = "https://services.datafordeler.dk/MATRIKLEN2/MatGaeldendeOgForeloebigWFS/1.0.0/WFS?username={0}&password={1}&&typename=Jordstykke_Gaeldende&request=GetFeature&srsname=EPSG:25832&service=WFS&version=1.1.0";
@@ -144,9 +144,9 @@ namespace HoerList
                 foreach (XmlNode xn in lstJorder)
                 {
                     pbar.Value++;
-                    XmlElement Matrikelnummer = (XmlElement)xn["mat:matrikelnummer"];
-                    XmlElement xSFE = (XmlElement)xn["mat:samletFastEjendomLokalId"];
-                    XmlElement IDLokalID = (XmlElement)xn["mat:id.lokalId"];
+                    XmlElement Matrikelnummer = xn["mat:matrikelnummer"];
+                    XmlElement xSFE = xn["mat:samletFastEjendomLokalId"];
+                    XmlElement IDLokalID = xn["mat:id.lokalId"];
 
 
 
@@ -193,40 +193,40 @@ namespace HoerList
                         XmlNodeList lstU = outDoc.SelectNodes("//features_item/properties");
                         foreach (XmlNode xnU in lstU)
                         {
-                            XmlElement studs = (XmlElement)xnU["adresse"];
+                            XmlElement studs = xnU["adresse"];
 
-                            if (studs != null) studs = (XmlElement)studs["adresse_item"];
+                            if (studs != null) studs = studs["adresse_item"];
                             string sBFE = xnU["bestemtFastEjendomBFENr"].InnerText;
 
                             foreach (SFE sfe in j.LstSFE)
                             {
                                 if (sfe.sfe == sBFE)
                                 {
-                                    studs = (XmlElement)xnU["adresse"];
+                                    studs = xnU["adresse"];
                                     if (studs != null)
                                     {
-                                        studs = (XmlElement)studs["adresse_item"];
+                                        studs = studs["adresse_item"];
                                     }
                                     if (studs == null)
                                     {
-                                        studs = (XmlElement)xnU["husnummer"];
-                                        if (studs != null) studs = (XmlElement)studs["husnummer_item"];
+                                        studs = xnU["husnummer"];
+                                        if (studs != null) studs = studs["husnummer_item"];
                                         if (studs != null)
                                         {
-                                            XmlElement adgadrasrsBet = (XmlElement)studs["adgangsadressebetegnelse"];
+                                            XmlElement adgadrasrsBet = studs["adgangsadressebetegnelse"];
                                             if (adgadrasrsBet != null)
                                                 sfe.beliggenhed = adgadrasrsBet.InnerText;
                                             string hus = studs["husnummertekst"].InnerText;
-                                            XmlElement NgVej = (XmlElement)studs["navngivenVej"];
+                                            XmlElement NgVej = studs["navngivenVej"];
                                             if (NgVej != null)
                                             {
                                                 bool ok = true;
                                                 string Vejnavn = NgVej["vejnavn"].InnerText;
-                                                XmlElement kommlst = (XmlElement)NgVej["navngivenVejKommunedelList"];
+                                                XmlElement kommlst = NgVej["navngivenVejKommunedelList"];
                                                 if (kommlst != null)
-                                                    kommlst = (XmlElement)kommlst["navngivenVejKommunedelList_item"];
+                                                    kommlst = kommlst["navngivenVejKommunedelList_item"];
                                                 if (kommlst != null)
-                                                    kommlst = (XmlElement)kommlst["navngivenVejKommunedel"];
+                                                    kommlst = kommlst["navngivenVejKommunedel"];
                                                 if (kommlst != null)
                                                 {
                                                     string kode = kommlst["vejkode"].InnerText;
@@ -255,26 +255,26 @@ namespace HoerList
                                     else
                                         if (studs != null)
                                     {
-                                        string adrid = (studs["id_lokalId"].InnerText);
-                                        XmlElement adresse = (XmlElement)studs["adressebetegnelse"];
+                                        string adrid = studs["id_lokalId"].InnerText;
+                                        XmlElement adresse = studs["adressebetegnelse"];
                                         if (adresse != null)
                                         {
                                             sfe.beliggenhed = adresse.InnerText;
                                         }
-                                        XmlElement husnr = (XmlElement)studs["husnummer"];
+                                        XmlElement husnr = studs["husnummer"];
                                         if (husnr != null)
                                         {
                                             string hus = husnr["husnummertekst"].InnerText;
-                                            XmlElement etage = (XmlElement)husnr["etagebetegnelse"];
-                                            XmlElement doer = (XmlElement)husnr["dørbetegnelse"];
+                                            XmlElement etage = husnr["etagebetegnelse"];
+                                            XmlElement doer = husnr["dørbetegnelse"];
 
 
                                             XmlNodeList kommlst2 = husnr.SelectNodes("navngivenVej/navngivenVejKommunedelList/navngivenVejKommunedelList_item/navngivenVejKommunedel");
                                             foreach (XmlNode nKomm in kommlst2)
                                             {
                                                 bool ok = true;
-                                                string kode = (nKomm["vejkode"].InnerText);
-                                                string kommune = (nKomm["kommune"].InnerText);
+                                                string kode = nKomm["vejkode"].InnerText;
+                                                string kommune = nKomm["kommune"].InnerText;
 
                                                 foreach (Adresse adr in j.adresser)
                                                 {
@@ -339,16 +339,16 @@ namespace HoerList
                             XmlNodeList lstEjer = doc.SelectNodes("//features_item/properties");
                             foreach (XmlNode xnEjer in lstEjer)
                             {
-                                XmlElement alternativAdresse = (XmlElement)xnEjer["alternativAdresse"];
-                                XmlElement administrator = (XmlElement)xnEjer["administratoroplysninger"];
-                                XmlElement virksomhed = (XmlElement)xnEjer["ejendeVirksomhed"];
-                                XmlElement ejerforholdskode = (XmlElement)xnEjer["ejerforholdskode"];
-                                XmlElement person = (XmlElement)xnEjer["ejendePerson"];
-                                XmlElement kontakt = (XmlElement)xnEjer["primaerKontakt"];
-                                XmlElement naevner = (XmlElement)xnEjer["faktiskEjerandel_naevner"];
-                                XmlElement taeller = (XmlElement)xnEjer["faktiskEjerandel_taeller"];
+                                XmlElement alternativAdresse = xnEjer["alternativAdresse"];
+                                XmlElement administrator = xnEjer["administratoroplysninger"];
+                                XmlElement virksomhed = xnEjer["ejendeVirksomhed"];
+                                XmlElement ejerforholdskode = xnEjer["ejerforholdskode"];
+                                XmlElement person = xnEjer["ejendePerson"];
+                                XmlElement kontakt = xnEjer["primaerKontakt"];
+                                XmlElement naevner = xnEjer["faktiskEjerandel_naevner"];
+                                XmlElement taeller = xnEjer["faktiskEjerandel_taeller"];
                                 string sts = xnEjer["status"].InnerText;
-                                XmlElement navn = (XmlElement)xnEjer["navn"];
+                                XmlElement navn = xnEjer["navn"];
                                 if (sts == "gældende")
                                 {
                                     Ejer e = null;
@@ -358,7 +358,7 @@ namespace HoerList
 
                                         e.cvrcpr = virksomhed["attributes"]["CVRNummer"].InnerText;
                                         e.navn = virksomhed["attributes"]["navn"].InnerText;
-                                        XmlElement adr = (XmlElement)virksomhed["attributes"]["beliggenhedsadresse"];
+                                        XmlElement adr = virksomhed["attributes"]["beliggenhedsadresse"];
                                         e.adresse = adr["CVRAdresse.vejnavn"].InnerText + " " + adr["CVRAdresse.husnummerFra"].InnerText + ", " + adr["CVRAdresse.postnummer"].InnerText + " " + adr["CVRAdresse.postdistrikt"].InnerText;
                                     }
 
@@ -375,8 +375,8 @@ namespace HoerList
 
                                                 if (person["Person"]["CprAdresse"] != null)
                                                 {
-                                                    XmlElement etage = (XmlElement)person["Person"]["CprAdresse"]["etage"];
-                                                    XmlElement doer = (XmlElement)person["Person"]["CprAdresse"]["sidedoer"];
+                                                    XmlElement etage = person["Person"]["CprAdresse"]["etage"];
+                                                    XmlElement doer = person["Person"]["CprAdresse"]["sidedoer"];
                                                     if (person["Person"]["CprAdresse"]["vejadresseringsnavn"] != null)
                                                         e.adresse = person["Person"]["CprAdresse"]["vejadresseringsnavn"].InnerText;
                                                     if (person["Person"]["CprAdresse"]["husnummer"] != null)
@@ -489,7 +489,6 @@ namespace HoerList
 
                     foreach (string adrid in adr.lstAdrid)
                     {
-                        url = @"https://s5-certservices.datafordeler.dk/CVR/HentCVRData/1/rest/?format=xml";
                         url = @"https://s5-certservices.datafordeler.dk/CVR/SoegCVRData/1/rest/soegVirksomhedMedAdresse?format=xml&pSumariske=false&pAdresse=" + adrid;
                         HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(DafUrl(url));
                         webRequest.AllowAutoRedirect = true;
@@ -526,9 +525,9 @@ namespace HoerList
                                                 {
                                                     string res = sr2.ReadToEnd();
                                                     docout.LoadXml(res);
-                                                    XmlElement whol = (XmlElement)docout["hentVirksomhedResultat"];
-                                                    XmlElement virksomhedsnavn = (XmlElement)whol["virksomhedsnavn"];
-                                                    XmlElement visAdresse = (XmlElement)whol["beliggenhedsadresse"];
+                                                    XmlElement whol = docout["hentVirksomhedResultat"];
+                                                    XmlElement virksomhedsnavn = whol["virksomhedsnavn"];
+                                                    XmlElement visAdresse = whol["beliggenhedsadresse"];
                                                     cvrObj.navn = virksomhedsnavn["vaerdi"].InnerText;
                                                     cvrObj.adresse = visAdresse["CVRAdresse_vejnavn"].InnerText;
                                                     cvrObj.adresse += " " + visAdresse["CVRAdresse_husnummerFra"].InnerText;
@@ -571,13 +570,13 @@ namespace HoerList
                 XmlNodeList lstItems = doc.SelectNodes("/husnummer/husnummer_item");
                 foreach (XmlNode xn in lstItems)
                 {
-                    XmlElement adgpkt = (XmlElement)xn["adgangspunkt"]["position"];
-                    XmlElement lokalID = (XmlElement)xn["id_lokalId"];
-                    XmlElement post = (XmlElement)xn["postnummer"];
-                    XmlElement vej = (XmlElement)xn["navngivenVej"];
-                    XmlElement adgadrbet = (XmlElement)xn["adgangsadressebetegnelse"];
-                    XmlElement nr = (XmlElement)xn["husnummertekst"];
-                    XmlElement kommmune = (XmlElement)xn["kommuneinddeling"];
+                    XmlElement adgpkt = xn["adgangspunkt"]["position"];
+                    XmlElement lokalID = xn["id_lokalId"];
+                    XmlElement post = xn["postnummer"];
+                    XmlElement vej = xn["navngivenVej"];
+                    XmlElement adgadrbet = xn["adgangsadressebetegnelse"];
+                    XmlElement nr = xn["husnummertekst"];
+                    XmlElement kommmune = xn["kommuneinddeling"];
 
                     XmlNodeList lstKomm = vej["navngivenVejKommunedelList"].SelectNodes("navngivenVejKommunedelList_item");
                     foreach (XmlNode nKomm in lstKomm)
@@ -642,10 +641,10 @@ namespace HoerList
                             XmlNodeList lstCPR = doc.SelectNodes("//Person");
                             foreach (XmlNode xn in lstCPR)
                             {
-                                XmlElement foedselsdato = (XmlElement)xn["foedselsdato"];
+                                XmlElement foedselsdato = xn["foedselsdato"];
                                 XmlNode xnNavne = xn.SelectSingleNode("Navne/Navne_item/Navn");
                                 XmlNode xnAdr = xn.SelectSingleNode("Adresseoplysninger/Adresseoplysninger_item/Adresseoplysninger/CprAdresse");
-                                XmlElement adrstatus = (XmlElement)xn["ejerforholdskode"];
+                                XmlElement adrstatus = xn["ejerforholdskode"];
                                 string cprVejkode = xnAdr["cprVejkode"].InnerText;
                                 string housenr = xnAdr["husnummer"].InnerText.TrimStart(new char[] { '0' });
 
@@ -687,7 +686,7 @@ namespace HoerList
                     string url = "https://s5-certservices.datafordeler.dk/CPR/CprPersonMediumComplete/1/rest/PersonMediumCurrentListComplete?format=xml";
                     string pars = "&adropl.status.eq=aktuel&cadr.cprkommunekode.eq={0}&cadr.cprvejkode.eq={1}&cadr.husnummer.eq={2}";
                     url = url + string.Format(pars, adr.komnr.TrimStart(new char[] { '0' }), adr.vejkode, BBRHusnr(adr.husnr));
-                    url = url + "&pagesize=" + (1000).ToString() + "&page=001";
+                    url = url + "&pagesize=1000&page=001";
 
                     HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(DafUrl(url));
                     webRequest.AllowAutoRedirect = true;
@@ -706,7 +705,7 @@ namespace HoerList
                             {
                                 string navn = "";
                                 string persnr = "";
-                                XmlElement foedselsdato = (XmlElement)xn["foedselsdato"];
+                                XmlElement foedselsdato = xn["foedselsdato"];
                                 XmlNode xnNavne = xn.SelectSingleNode("Navne/Navne_item/Navn[status='aktuel']");
                                 if (xnNavne != null)
                                     navn = xnNavne["fornavne"].InnerText + " " + xnNavne["efternavn"].InnerText;
@@ -715,11 +714,11 @@ namespace HoerList
                                     persnr = xPersnr.InnerText;
                                 XmlNode xnAdr = xn.SelectSingleNode("Adresseoplysninger/Adresseoplysninger_item/Adresseoplysninger[status='aktuel']");
 
-                                XmlElement xnAdr2 = (XmlElement)xnAdr["CprAdresse"];
-                                XmlElement etage = (XmlElement)xnAdr2["etage"];
-                                XmlElement doer = (XmlElement)xnAdr2["sidedoer"];
-                                XmlElement postnr = (XmlElement)xnAdr2["postnummer"];
-                                XmlElement post = (XmlElement)xnAdr2["postdistrikt"];
+                                XmlElement xnAdr2 = xnAdr["CprAdresse"];
+                                XmlElement etage = xnAdr2["etage"];
+                                XmlElement doer = xnAdr2["sidedoer"];
+                                XmlElement postnr = xnAdr2["postnummer"];
+                                XmlElement post = xnAdr2["postdistrikt"];
                                 string vejkode = xnAdr2["cprVejkode"].InnerText;
                                 string vej = xnAdr2["vejadresseringsnavn"].InnerText;
                                 string nr = xnAdr2["husnummer"].InnerText.TrimStart(new char[] { '0' });
