@@ -92,7 +92,7 @@ namespace HoerList
                 NetTopologySuite.Geometries.Implementation.CoordinateArraySequenceFactory.Instance
                 , new NetTopologySuite.Geometries.PrecisionModel(1000)
                 , 4326 // SRID
-                , NetTopologySuite.Geometries.GeometryOverlay.NG // NgaOverlay_NoSnapping
+                , NetTopologySuite.Geometries.GeometryOverlay.NG // OverlayNG
                 , new NetTopologySuite.Geometries.CoordinateEqualityComparer()); // CoordinateEqualityComparer
 
             NetTopologySuite.IO.WKTReader rdr = new NetTopologySuite.IO.WKTReader();
@@ -193,31 +193,31 @@ namespace HoerList
                         XmlNodeList lstU = outDoc.SelectNodes("//features_item/properties");
                         foreach (XmlNode xnU in lstU)
                         {
-                            XmlElement studs = xnU["adresse"];
+                            XmlElement xAdr = xnU["adresse"];
 
-                            if (studs != null) studs = studs["adresse_item"];
+                            if (xAdr != null) xAdr = xAdr["adresse_item"];
                             string sBFE = xnU["bestemtFastEjendomBFENr"].InnerText;
 
                             foreach (SFE sfe in j.LstSFE)
                             {
                                 if (sfe.sfe == sBFE)
                                 {
-                                    studs = xnU["adresse"];
-                                    if (studs != null)
+                                    xAdr = xnU["adresse"];
+                                    if (xAdr != null)
                                     {
-                                        studs = studs["adresse_item"];
+                                        xAdr = xAdr["adresse_item"];
                                     }
-                                    if (studs == null)
+                                    if (xAdr == null)
                                     {
-                                        studs = xnU["husnummer"];
-                                        if (studs != null) studs = studs["husnummer_item"];
-                                        if (studs != null)
+                                        xAdr = xnU["husnummer"];
+                                        if (xAdr != null) xAdr = xAdr["husnummer_item"];
+                                        if (xAdr != null)
                                         {
-                                            XmlElement adgadrasrsBet = studs["adgangsadressebetegnelse"];
-                                            if (adgadrasrsBet != null)
-                                                sfe.beliggenhed = adgadrasrsBet.InnerText;
-                                            string hus = studs["husnummertekst"].InnerText;
-                                            XmlElement NgVej = studs["navngivenVej"];
+                                            XmlElement adgadrbet = xAdr["adgangsadressebetegnelse"];
+                                            if (adgadrbet != null)
+                                                sfe.beliggenhed = adgadrbet.InnerText;
+                                            string hus = xAdr["husnummertekst"].InnerText;
+                                            XmlElement NgVej = xAdr["navngivenVej"];
                                             if (NgVej != null)
                                             {
                                                 bool ok = true;
@@ -240,7 +240,7 @@ namespace HoerList
                                                     if (ok)
                                                     {
                                                         Adresse adresse = new Adresse();
-                                                        adresse.id = studs["id_lokalId"].InnerText;
+                                                        adresse.id = xAdr["id_lokalId"].InnerText;
                                                         adresse.komnr = kommune;
                                                         adresse.vejkode = kode;
                                                         adresse.husnr = hus;
@@ -253,15 +253,15 @@ namespace HoerList
                                     }
 
                                     else
-                                        if (studs != null)
+                                        if (xAdr != null)
                                     {
-                                        string adrid = studs["id_lokalId"].InnerText;
-                                        XmlElement adresse = studs["adressebetegnelse"];
+                                        string adrid = xAdr["id_lokalId"].InnerText;
+                                        XmlElement adresse = xAdr["adressebetegnelse"];
                                         if (adresse != null)
                                         {
                                             sfe.beliggenhed = adresse.InnerText;
                                         }
-                                        XmlElement husnr = studs["husnummer"];
+                                        XmlElement husnr = xAdr["husnummer"];
                                         if (husnr != null)
                                         {
                                             string hus = husnr["husnummertekst"].InnerText;
@@ -525,9 +525,9 @@ namespace HoerList
                                                 {
                                                     string res = sr2.ReadToEnd();
                                                     docout.LoadXml(res);
-                                                    XmlElement whol = docout["hentVirksomhedResultat"];
-                                                    XmlElement virksomhedsnavn = whol["virksomhedsnavn"];
-                                                    XmlElement visAdresse = whol["beliggenhedsadresse"];
+                                                    XmlElement resultat = docout["hentVirksomhedResultat"];
+                                                    XmlElement virksomhedsnavn = resultat["virksomhedsnavn"];
+                                                    XmlElement visAdresse = resultat["beliggenhedsadresse"];
                                                     cvrObj.navn = virksomhedsnavn["vaerdi"].InnerText;
                                                     cvrObj.adresse = visAdresse["CVRAdresse_vejnavn"].InnerText;
                                                     cvrObj.adresse += " " + visAdresse["CVRAdresse_husnummerFra"].InnerText;
