@@ -15,7 +15,7 @@ namespace QgisAddPlugin
 			try {				
 				File.AppendAllText("c:\\InstallQgis.log", message
 					+ "\n");	
-			} catch (Exception e) {
+			} catch (Exception) {
 			}
 		}
 		public static string GetQgisFldr() {
@@ -26,8 +26,7 @@ namespace QgisAddPlugin
 			RegistryKey rk = Registry.LocalMachine.OpenSubKey(@"HARDWARE\DESCRIPTION\System\CentralProcessor\0", false);
 			string k = rk.GetValue("Identifier").ToString();
 
-			RegistryKey hklm = null;
-				hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
+			RegistryKey hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
 			hklm = hklm.OpenSubKey("SOFTWARE");
 			
 			foreach (String keyName in hklm.GetSubKeyNames()) {
@@ -74,14 +73,14 @@ namespace QgisAddPlugin
 			//search if there is any trace
 			if (folder == "") {				
 				try {
-					string progrmFiles= System.Environment.GetEnvironmentVariable("ProgramW6432");
+					string programFiles= System.Environment.GetEnvironmentVariable("ProgramW6432");
 					
-					if(String.IsNullOrEmpty(progrmFiles)){
-						progrmFiles= Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFiles);
+					if(String.IsNullOrEmpty(programFiles)){
+						programFiles= Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFiles);
 					}
-					writeLog("Søg QGIS via program files folders "+progrmFiles);
-					string[] guids = System.IO.Directory.GetDirectories( progrmFiles, "QGIS*.*", System.IO.SearchOption.TopDirectoryOnly);
-					foreach (string fldr in guids) {
+					writeLog("Søg QGIS via program files folders "+programFiles);
+					string[] qgisFldrs = System.IO.Directory.GetDirectories( programFiles, "QGIS*.*", System.IO.SearchOption.TopDirectoryOnly);
+					foreach (string fldr in qgisFldrs) {
 						writeLog("Check "+ fldr);
 						if (File.Exists(fldr + "/OSGeo4W.ico")) {
 							writeLog("Check python " + fldr);
@@ -96,7 +95,7 @@ namespace QgisAddPlugin
 						}
 					}
                     if (folder == "") {
-						foreach (string fldr in guids) {
+						foreach (string fldr in qgisFldrs) {
 							writeLog("Check " + fldr);
 							if (File.Exists(fldr + "/OSGeo4W.ico")) {								
 								if (Directory.Exists(fldr + "/apps/Python27")) {
@@ -161,7 +160,6 @@ namespace QgisAddPlugin
 					writeLog("FEJL! IKKE FUNDET QGIS INSTALLATION ");
 					throw new Exception("Der er ikke installeret QGIS");
 				}
-				string p=baseFolder + @"\files\Python" + strPython + "-win64";
 				writeLog("Kopierer fra " + baseFolder + @"\files\Python" + strPython + "-win64" + " til " + folder + "\\apps\\Python" + strPython);
 				CopyOrDelete(
 					baseFolder + "/files/Python" + strPython + "-win64",
@@ -175,17 +173,17 @@ namespace QgisAddPlugin
 					folder += "/apps/qgis-ltr/python/plugins/";
 				}
 
-				string fileExists = baseFolder + "/files/" + plugin; 
-				if (fileExists.IndexOf(strPython) < 0) {
-					if (!Directory.Exists(fileExists)) {
-						fileExists += strPython;
+				string pluginFldr = baseFolder + "/files/" + plugin; 
+				if (pluginFldr.IndexOf(strPython) < 0) {
+					if (!Directory.Exists(pluginFldr)) {
+						pluginFldr += strPython;
 					}
 				}
-                if (!Directory.Exists(fileExists)) {
-					throw new Exception("Filer ikke fundet " + fileExists);
+                if (!Directory.Exists(pluginFldr)) {
+					throw new Exception("Filer ikke fundet " + pluginFldr);
                 }
-				writeLog("Kopierer fra " + fileExists + " til " + folder + plugin);
-				CopyOrDelete( fileExists, folder + plugin, 1);
+				writeLog("Kopierer fra " + pluginFldr + " til " + folder + plugin);
+				CopyOrDelete( pluginFldr, folder + plugin, 1);
                
                 writeLog("Installation slut\n----------");
 			} catch (Exception error) {
@@ -209,7 +207,7 @@ namespace QgisAddPlugin
 					string name = Path.GetFileName(fileLst[i]) ;
 					File.Delete(to + "/" + name) ;
 					count ++;
-				}catch (Exception exc) {
+				}catch (Exception) {
 				}
 			}
 			// Delete folder
