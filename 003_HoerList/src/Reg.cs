@@ -30,8 +30,7 @@ internal static class Reg
 
     public static bool RegValueWrite(string name, string value)
     {
-        RegistryKey key = null;
-        key = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Branovan A/S\\Proplan GIS", true);
+        RegistryKey key = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Branovan A/S\\Proplan GIS", true);
         if (key == null) key = Registry.CurrentUser.CreateSubKey("SOFTWARE\\Branovan A/S\\Proplan GIS");
         if (key != null)
         {
@@ -147,8 +146,8 @@ internal static class Reg
     {
         foreach (Control c in f)
         {
-            string v = "";
-            string al = "";
+            string name = "";
+            string value = "";
             if (c.GetType() == typeof(GroupBox))
             {
                 GroupBox gb = c as GroupBox;
@@ -172,27 +171,27 @@ internal static class Reg
             if (c.GetType() == typeof(ComboBox))
             {
                 ComboBox tb = c as ComboBox;
-                v = frmName + "." + tb.Name;
-                al = tb.Text;
+                name = frmName + "." + tb.Name;
+                value = tb.Text;
             }
             if (c.GetType() == typeof(TextBox))
             {
                 TextBox tb = c as TextBox;
                 if (tb.Name.IndexOf("Password") < 0)
                 {
-                    v = frmName + "." + tb.Name;
-                    al = tb.Text;
+                    name = frmName + "." + tb.Name;
+                    value = tb.Text;
                 }
             }
             if (c.GetType() == typeof(CheckBox))
             {
                 CheckBox tb = c as CheckBox;
-                v = frmName + "." + tb.Name;
-                if (tb.Checked) al = "1"; else al = "0";
+                name = frmName + "." + tb.Name;
+                if (tb.Checked) value = "1"; else value = "0";
             }
-            if (v.Length > 0)
+            if (name.Length > 0)
             {
-                Reg.RegValueWrite(v, al);
+                Reg.RegValueWrite(name, value);
             }
         }
     }

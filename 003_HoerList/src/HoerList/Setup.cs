@@ -69,7 +69,6 @@ namespace Setup
         {
             foreach (var ctrl in f)
             {
-                string type = ctrl.GetType().ToString();
                 if (ctrl.GetType() == typeof(GroupBox))
                 {
                     GroupBox gp = ctrl as GroupBox;
